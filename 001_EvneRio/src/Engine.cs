@@ -41,13 +41,13 @@ namespace EvneRio
 		public Engine(IEngineHook engineHook)
 		{
 			this.engineHook = engineHook;
-			this.applicationPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+			this.applicationPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 		}
 
 		public Engine()
 		{
 			errResource = new ResourceManager("EvneRio.Properties.Errors", this.GetType().Assembly);
-			this.applicationPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+			this.applicationPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 		}
 
 		/// <summary>

@@ -106,7 +106,7 @@ namespace FileAccess
             for (int i = 0; i < namesCount; i++)
             {
                 // size of a single list item.
-                uint listItemSize = (uint)(17 + (((uint)entries[i].Length-orgLength) << 1));
+                uint listItemSize = (uint)(17 + (Path.GetFileName(entries[i]).Length << 1));
 
                 if (payloadLength + listItemSize > slizeSize_)   // PDA file Rcv direct to disk size
                 {
@@ -156,7 +156,7 @@ namespace FileAccess
                 for (int i=currentFolderContent_; i < count; i++)
                 {
                     FileSystemInfo currentEntry = currentFolderContents_[i];
-                    uint listItemSize = (uint)((17 + currentEntry.Name.Length) << 1);
+                    uint listItemSize = (uint)(17 + (currentEntry.Name.Length << 1));
                     
                     if ((stream.Length + listItemSize) > slizeSize_)
                     {
