@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Text;
@@ -43,22 +44,26 @@ public class Peer : TextWriter
     public string Expect(string start, int seconds = 10)
     {
         string line;
+        Printed.Clear();
         DateTime end = DateTime.Now.AddSeconds(seconds);
         while (lines_.TryTake(out line, Math.Max(0, (int)(end - DateTime.Now).TotalMilliseconds)))
         {
             if (line.StartsWith(start)) return line;
+            Printed.Add(line);
         }
         throw new Xunit.Sdk.XunitException("the PC did not print " + start);
     }
 
     /// <summary>
-    /// Sends a typed request and waits for its reply.
+    /// Sends a typed request and waits for its reply; Printed has what came before it.
     /// </summary>
-    public string Request(string command, string reply)
+    public string Request(string command, string reply, int seconds = 10)
     {
         Pc.Command(command);
-        return Expect(reply);
+        return Expect(reply, seconds);
     }
+
+    public List<string> Printed = new List<string>();
 }
 
 /// <summary>
