@@ -130,7 +130,7 @@ public static class Ui
         DateTime end = DateTime.Now.AddSeconds(seconds);
         while (!On(control, condition))
         {
-            Assert.True(DateTime.Now < end, "timed out: " + string.Join(" ", Application.OpenForms.Count, control.Text, control is EvneRio.MainForm ? Field<Label>(control, "label_State").Text + Field<string>(control, "currentState") + Field<bool>(control, "connectionChange") + ((Form)control).WindowState : ""));
+            Assert.True(DateTime.Now < end, "timed out");
             Thread.Sleep(100);
         }
     }
