@@ -87,6 +87,10 @@ public class EvneRioTests : IDisposable
     public void StatusDisplayFollowsTheServiceState()
     {
         form_ = Ui.Start();
+        // Focus lost and at once regained: the new worker takes over from the old one
+        Thread worker = Ui.Field<Thread>(form_, "thread");
+        form_.Invoke(new MethodInvoker(delegate { Ui.Invoke(form_, "MainForm_LostFocus"); Ui.Invoke(form_, "MainForm_Activated"); }));
+        Assert.True(worker.Join(2000));
         string[,] states = { { "1", "Connecting..." }, { "2", "Connected" }, { "3", "Connected, in use" }, { "4", "Offline" } };
         for (int i = 0; i < 4; i++)
         {
@@ -143,6 +147,7 @@ public class EvneRioTests : IDisposable
     {
         Registry.SetValue(Timeouts, "BattUserIdle", 60, RegistryValueKind.DWord);
         engine_.SaveSettings("Backlight", "0");
+        engine_.SetBacklight(1);
         engine_.SetBacklight(1);
         Assert.Equal(0, Registry.GetValue(Timeouts, "BattUserIdle", -1));
         Assert.Equal("60", engine_.ReadSettings("BattUserIdle"));

@@ -37,7 +37,7 @@ public class FileAccessTests : IDisposable
     [Fact]
     public void FolderListingOverSeveralSlicesGivesEachEntryOnce()
     {
-        string[] names = Enumerable.Range(1000000000, 800).Select(i => i.ToString()).ToArray();
+        string[] names = Enumerable.Range(1000000000, 830).Select(i => i.ToString()).ToArray();
         foreach (string name in names) File.WriteAllText(Folder + "/sub/" + name, "");
         pc_.Request("DIR_ " + Pc + "sub", "DIR_ slice 1 of 2");
         List<string> printed = new List<string>();

@@ -111,6 +111,7 @@ namespace EvneRio
 			Color lightRed = Color.FromArgb(205,0,0);
             Pen pen = new Pen(lightRed);
             DrawGraphic(pen, Cross);
+            pen.Dispose();
         }
 
         /// <summary>
@@ -143,6 +144,7 @@ namespace EvneRio
 
 				myGraphics.DrawEllipse(pen, r);
 			}
+			pen.Dispose();
         }
 
         /// <summary>
@@ -173,6 +175,7 @@ namespace EvneRio
                 calculatePoints[i].Y = calculatePoints[i].Y + center.Y;
             }
             myGraphics.FillPolygon(fillColor, calculatePoints);
+            fillColor.Dispose();
         }
 
         /// <summary>
@@ -200,6 +203,7 @@ namespace EvneRio
             {
                 brush = new SolidBrush(Color.FromArgb(Rch, Gch, Bch));
                 DrawLeaf(brush, i);
+                brush.Dispose();
                 
                 Rch += stepR;
                 Gch += stepG;

@@ -84,6 +84,7 @@ namespace EvneRio
 				{
 					this.SaveSettings("ID", myProcess.Id.ToString());
 				}
+				myProcess.Dispose();
 			}
 		}
 
@@ -107,8 +108,10 @@ namespace EvneRio
 					int id = int.Parse(this.ReadSettings("ID"));
 
 					// Check whether it is running
-					Process myProcess = Process.GetProcessById(id);
-					exited = myProcess.HasExited;
+					using (Process myProcess = Process.GetProcessById(id))
+					{
+						exited = myProcess.HasExited;
+					}
 				}
 				catch
 				{
@@ -261,12 +264,12 @@ namespace EvneRio
 		/// <param name="enable">On/off.</param>
 		public void EnableWiFi(bool enable)
 		{
-			RadioDeviceManager rdm = new RadioDeviceManager();
-			RadioDevice rd = rdm.WiFiDevice;
+			using (RadioDeviceManager rdm = new RadioDeviceManager())
+			{
+				RadioDevice rd = rdm.WiFiDevice;
 
-			if (rd != null) rd.ChangeState(enable);
-
-			rdm.Dispose();
+				if (rd != null) rd.ChangeState(enable);
+			}
 		}
 
 		/// <summary>
@@ -275,11 +278,12 @@ namespace EvneRio
 		/// <returns>Name of WiFi device.</returns>
 		public string DiscoverWifiDevice()
 		{
-			RadioDeviceManager rdm = new RadioDeviceManager();
-			RadioDevice rd = rdm.WiFiDevice;
-			string devicename = rdm.IsRadioDevicesAvailable;	// If no WiFi dev, var=""
-
-			rdm.Dispose();
+			string devicename;
+			using (RadioDeviceManager rdm = new RadioDeviceManager())
+			{
+				RadioDevice rd = rdm.WiFiDevice;
+				devicename = rdm.IsRadioDevicesAvailable;	// If no WiFi dev, var=""
+			}
 
 			return devicename;
 		}
@@ -377,8 +381,11 @@ namespace EvneRio
 				}
 				else if (backlightSetting == 1)
 				{
-					// Sets power settings to zero so that backlight stays on
-					this.SetPowerSettings();
+					// Sets power settings to zero so that backlight stays on; the settings from before are stored only once
+					if (this.ReadSettings("Backlight") != "1")
+					{
+						this.SetPowerSettings();
+					}
 
 					// Set On (writes 0 in registry)
 					Registry.SetValue(

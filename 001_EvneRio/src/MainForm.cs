@@ -212,7 +212,7 @@ namespace EvneRio
 
 			// Set version number		
 			Version version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
-			this.label_Version.Text = "v" + version.Major.ToString() + "." + version.Minor + "." + version.Revision;
+			this.label_Version.Text = "v" + version.Major.ToString() + "." + version.Minor + "." + version.Build;
 
 			// Translate Menu items
 			menuItem_Disconnect.Text = stringResource.GetString("String_Disconnect");
@@ -310,6 +310,7 @@ namespace EvneRio
 		private void StartMessageReceive()
 		{
 			thread = new Thread(MessageReceived);
+			thread.IsBackground = true;
 			try
 			{
 				thread.Start();
@@ -328,11 +329,11 @@ namespace EvneRio
 		}
 
         /// <summary>
-        /// Constantly get state from client and update UI until the user has chosen to disconnect.
+        /// Constantly get state from client and update UI until the user has chosen to disconnect or a newer worker has taken over.
         /// </summary>
         private void MessageReceived()
 		{
-            while (connectionChange)
+            while (connectionChange && thread == Thread.CurrentThread)
             {
                 status_pc_message = myEngine.GetMessage();
                 this.label_State.Invoke(new EventHandler(this.Updater));

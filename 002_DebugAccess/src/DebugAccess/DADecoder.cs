@@ -66,7 +66,11 @@ namespace DebugAccess
         public void DecodeDataPduPayload(byte[] data)
         {
             hashKey = RSF.Endian.SwapUint(BitConverter.ToUInt32(data,4));
-            ((PayloadDecoder)payloadHandlers_[hashKey])(data);
+            PayloadDecoder decoder = (PayloadDecoder)payloadHandlers_[hashKey];
+            if (decoder != null)
+            {
+                decoder(data);
+            }
         }
         
         #endregion

@@ -70,7 +70,7 @@ namespace DebugAccess
         
         public void SendNack(uint errorCode)
         {
-            uint tmpErrorCode = 0;
+            uint tmpErrorCode = errorCode;
             byte[] payload;
             
             using(MemoryStream stream = new MemoryStream())

@@ -140,7 +140,11 @@ namespace FileAccess
                 constructPayload = false;
                 payloadConstructor.Dispose();
             }
-            ((PayloadDecoder)payloadHandlers_[hashKey])(data);
+            PayloadDecoder decoder = (PayloadDecoder)payloadHandlers_[hashKey];
+            if (decoder != null)
+            {
+                decoder(data);
+            }
         }
 
         public void RegisterFileHandling(IFileHandling fileHandling)

@@ -297,7 +297,7 @@ namespace FileAccess
         
         public void SendNack(uint errorCode)
         {
-            uint tmpErrorCode = 0;
+            uint tmpErrorCode = errorCode;
             byte[] payload;
             
             using(MemoryStream stream = new MemoryStream())

@@ -172,14 +172,14 @@ namespace Main
                 // ignored.
                 if (int.Parse(GetConnection()) == RegistryValueKind)
                 {
-                    RadioDeviceManager deviceManager = new RadioDeviceManager();
-                    RadioDevice wifi = deviceManager.WiFiDevice;
-                    if (wifi != null)
+                    using (RadioDeviceManager deviceManager = new RadioDeviceManager())
                     {
-                        wifi.ChangeState(true);
+                        RadioDevice wifi = deviceManager.WiFiDevice;
+                        if (wifi != null)
+                        {
+                            wifi.ChangeState(true);
+                        }
                     }
-
-                    deviceManager.Dispose();
                 }
             }
             catch
