@@ -109,7 +109,7 @@ namespace EvneRio
             }
             myEngine.SaveSettings("AutoReboot", this.checkBox_AutoReboot.Checked.ToString());
 
-            // Only a change: the power timeouts are saved when the backlight goes on
+            // Only a change: turning the backlight off restores the timeouts stored when it went on
             if (this.checkBox_Backlight.Checked != (myEngine.ReadSettings("Backlight") == "1"))
             {
                 myEngine.SetBacklight(this.checkBox_Backlight.Checked ? 1 : 0);
