@@ -8,7 +8,7 @@ namespace FileAccess
     /// <summary>
     /// FAEncoder implementation for protocol version 4.0.
     /// Drive information is provided by driveHook, and folder
-    /// listings are sent in slices of at most slizeSize bytes.
+    /// listings are sent in slices of at most sliceSize bytes.
     /// </summary>
     public class FAEncoder : IFAEncoder
     {
@@ -22,12 +22,12 @@ namespace FileAccess
         DirectoryInfo currentFolder_;
         FileSystemInfo[] currentFolderContents_;
 
-        ushort sliceIndex_ = 0;
         ushort slicesCount_ = 0;
+        ushort sliceIndex_ = 0;
         int currentFolderContent_ = 0;
         string listingFolder_;
         bool folderSendActive_= false;
-        int slizeSize_ = 15360;
+        int sliceSize_ = 15360;
         #endregion
 
         #region initialisation functions
@@ -37,11 +37,11 @@ namespace FileAccess
             RPM_ = rsf;
         }
 
-        public FAEncoder(IRSF rsf, IDriveInfoHook driveHook, int slizeSize)
+        public FAEncoder(IRSF rsf, IDriveInfoHook driveHook, int sliceSize)
         {
             RPM_ = rsf;
             this.driveHook_ = driveHook;
-            this.slizeSize_ = slizeSize;
+            this.sliceSize_ = sliceSize;
         }
 
         public void RegisterFileAccessService(IService service)
@@ -96,21 +96,20 @@ namespace FileAccess
             
             // size of the payload until now.
             uint payloadLength = 4;
-            slicesCount_ = 0;
-            sliceIndex_ = 1;
+            sliceIndex_ = 0;
+            slicesCount_ = 1;
             currentFolderContent_ = 0; 
             
             int namesCount = entries.Length;
-            uint orgLength = (uint)listingFolder_.Length;
 
             for (int i = 0; i < namesCount; i++)
             {
                 // size of a single list item.
                 uint listItemSize = (uint)(17 + (Path.GetFileName(entries[i]).Length << 1));
 
-                if (payloadLength + listItemSize > slizeSize_)   // PDA file Rcv direct to disk size
+                if (payloadLength + listItemSize > sliceSize_)   // PDA file Rcv direct to disk size
                 {
-                    sliceIndex_++;
+                    slicesCount_++;
                     payloadLength = 4;
                 }
                 payloadLength += listItemSize;
@@ -121,13 +120,13 @@ namespace FileAccess
 
         public void SendFolderList()
         {
-            slicesCount_ = ++slicesCount_;
-            ushort pduIndexInNetOrder = slicesCount_;
-            ushort pduCountInNetOrder = sliceIndex_;
+            ++sliceIndex_;
+            ushort pduIndexInNetOrder = sliceIndex_;
+            ushort pduCountInNetOrder = slicesCount_;
             
             folderSendActive_ = false;
             
-            if (slicesCount_ < sliceIndex_)
+            if (sliceIndex_ < slicesCount_)
             {
                 folderSendActive_ = true;
             }
@@ -138,7 +137,7 @@ namespace FileAccess
                 pduCountInNetOrder = Endian.SwapUshort(pduCountInNetOrder);
             }
             
-            if (slicesCount_ == 1)
+            if (sliceIndex_ == 1)
             {
                 currentFolder_ = new DirectoryInfo(listingFolder_);
                 currentFolderContents_ = currentFolder_.GetFileSystemInfos();
@@ -158,7 +157,7 @@ namespace FileAccess
                     FileSystemInfo currentEntry = currentFolderContents_[i];
                     uint listItemSize = (uint)(17 + (currentEntry.Name.Length << 1));
                     
-                    if ((stream.Length + listItemSize) > slizeSize_)
+                    if ((stream.Length + listItemSize) > sliceSize_)
                     {
                         currentFolderContent_ = i;
                         break;
