@@ -19,9 +19,9 @@ namespace Main
         private const string REG_CONNECTION = "Connection";
 
         /// <summary>
-        /// Registry value kind defations
+        /// Connection value of the WLAN connection
         /// </summary>
-        private const int RegistryValueKind = 1;
+        private const int CONNECTION_WLAN = 1;
 
         /// <summary>
         /// Mutex error define
@@ -38,7 +38,7 @@ namespace Main
             using (RegistryKey path = Registry.LocalMachine.CreateSubKey(REG_CLIENT_FOLDER))
             {
                 // The id is stored as text, for example "1234".
-                path.SetValue(REG_ID, p.Id.ToString(), (Microsoft.Win32.RegistryValueKind)RegistryValueKind);
+                path.SetValue(REG_ID, p.Id.ToString(), RegistryValueKind.String);
                 // Flush writes the key to storage straight away instead of waiting for a later
                 // write.
                 path.Flush();
@@ -82,7 +82,7 @@ namespace Main
                 // A Connection of 1 reads the WLAN address, and any other number reads the USB
                 // address. An empty or non-numeric Connection makes int.Parse throw, which leaves
                 // the result empty.
-                if (int.Parse(GetConnection()) == RegistryValueKind)
+                if (int.Parse(GetConnection()) == CONNECTION_WLAN)
                 {
                     using (RegistryKey key = Registry.LocalMachine.OpenSubKey(REG_CLIENT_FOLDER))
                     {
@@ -170,7 +170,7 @@ namespace Main
             {
                 // The radio is switched on only for the wireless connection. Any failure here is
                 // ignored.
-                if (int.Parse(GetConnection()) == RegistryValueKind)
+                if (int.Parse(GetConnection()) == CONNECTION_WLAN)
                 {
                     using (RadioDeviceManager deviceManager = new RadioDeviceManager())
                     {
