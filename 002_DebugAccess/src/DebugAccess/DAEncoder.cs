@@ -30,18 +30,16 @@ namespace DebugAccess
 
         public static byte[] GetDataHeader(uint protocolTag, uint pduTag, uint payloadLength)
         {
-            uint protocol = protocolTag;
-            uint pdu = pduTag;
             using(MemoryStream stream = new MemoryStream())
             {
                 if (System.BitConverter.IsLittleEndian)
                 {
-                    protocol = Endian.SwapUint(protocol);
-                    pdu = Endian.SwapUint(pdu);
+                    protocolTag = Endian.SwapUint(protocolTag);
+                    pduTag = Endian.SwapUint(pduTag);
                     payloadLength = Endian.SwapUint(payloadLength);
                 }
-                stream.Write(System.BitConverter.GetBytes(protocol), 0, 4);
-                stream.Write(System.BitConverter.GetBytes(pdu), 0, 4);
+                stream.Write(System.BitConverter.GetBytes(protocolTag), 0, 4);
+                stream.Write(System.BitConverter.GetBytes(pduTag), 0, 4);
                 stream.Write(System.BitConverter.GetBytes(payloadLength), 0, 4);
                 return stream.ToArray();
             }
@@ -121,10 +119,10 @@ namespace DebugAccess
                     logContentSize = Endian.SwapInt(logContentSize);
                 }
                 stream.Write(System.BitConverter.GetBytes(fileNameLength), 0, 4);
-                stream.Write(Encoding.ASCII.GetBytes(fileName), 0, (int)fileName.Length);
+                stream.Write(Encoding.ASCII.GetBytes(fileName), 0, fileName.Length);
                 stream.Write(System.BitConverter.GetBytes(logContentSize), 0, 4);
-                stream.Write(Encoding.ASCII.GetBytes(skippedLog), 0, (int)skippedLog.Length);
-                stream.Write(logText, 0, (int)logText.Length);
+                stream.Write(Encoding.ASCII.GetBytes(skippedLog), 0, skippedLog.Length);
+                stream.Write(logText, 0, logText.Length);
                 logMessage = stream.ToArray();
             }
             byte[] datahead = GetDataHeader(

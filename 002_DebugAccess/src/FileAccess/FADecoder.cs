@@ -250,9 +250,7 @@ namespace FileAccess
         private static String DecodeDrive(byte[] data)
         {
             String Drive;
-            String fileName;
-            fileName = System.Text.Encoding.ASCII.GetString(data, 12, 1);
-            Drive = fileName;
+            Drive = System.Text.Encoding.ASCII.GetString(data, 12, 1);
             if(Drive.CompareTo("C")==0)
             {
                 Drive = "\\";

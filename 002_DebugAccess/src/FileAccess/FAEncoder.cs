@@ -54,18 +54,16 @@ namespace FileAccess
 
         public static byte[] GetDataHeader(uint protocolTag, uint pduTag, uint payloadLength)
         {
-            uint protocol = protocolTag;
-            uint pdu = pduTag;
             using(MemoryStream stream = new MemoryStream())
             {
                 if (System.BitConverter.IsLittleEndian)
                 {
-                    protocol = Endian.SwapUint(protocol);
-                    pdu = Endian.SwapUint(pdu);
+                    protocolTag = Endian.SwapUint(protocolTag);
+                    pduTag = Endian.SwapUint(pduTag);
                     payloadLength = Endian.SwapUint(payloadLength);
                 }
-                stream.Write(System.BitConverter.GetBytes(protocol), 0, 4);
-                stream.Write(System.BitConverter.GetBytes(pdu), 0, 4);
+                stream.Write(System.BitConverter.GetBytes(protocolTag), 0, 4);
+                stream.Write(System.BitConverter.GetBytes(pduTag), 0, 4);
                 stream.Write(System.BitConverter.GetBytes(payloadLength), 0, 4);
                 return stream.ToArray();
             }

@@ -113,15 +113,15 @@ namespace RSF
                     if (padBytes != 0)
                     {
                         padData = new byte[4 - padBytes];
-                        stream.Write(padData, 0, (int)padData.Length);
+                        stream.Write(padData, 0, padData.Length);
                     }
 
-                    byte[] data1 = new byte[datahead.Length+stream.ToArray().Length];
-                    datahead.CopyTo(data1, 0);
-                    stream.ToArray().CopyTo(data1, datahead.Length);
+                    byte[] pdu = new byte[datahead.Length+stream.ToArray().Length];
+                    datahead.CopyTo(pdu, 0);
+                    stream.ToArray().CopyTo(pdu, datahead.Length);
                 
                     transport_.SendData(
-                        data1
+                        pdu
                         );
                 }
             }while(dataLength > 0);

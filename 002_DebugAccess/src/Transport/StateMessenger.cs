@@ -38,7 +38,7 @@ namespace Transport
         
         public void SetStateTo(String message)
         {
-            using(MemoryMappedFileStream memoryMappedFileStream = new MemoryMappedFileStream("UItoRPM", 512, MemoryProtection.PageReadWrite))
+            using(MemoryMappedFileStream memoryMappedFileStream = new MemoryMappedFileStream("UItoRPM", MaxBytes, MemoryProtection.PageReadWrite))
             {
                 memoryMappedFileStream.MapViewToProcessMemory(0, MaxBytes);
                 memoryMappedFileStream.Write(System.Text.Encoding.ASCII.GetBytes(message+"\0"), 0, message.Length+1);
