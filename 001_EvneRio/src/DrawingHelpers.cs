@@ -94,7 +94,7 @@ namespace EvneRio
         /// </summary>
         private void PopulateLeafPoints()
         {
-            Leaf = new Point[6];
+            Leaf = new Point[LeafPointCount];
             Leaf[0] = new Point(0, -22);
             Leaf[1] = new Point(5, -25);
             Leaf[2] = new Point(5, -45);
@@ -222,18 +222,18 @@ namespace EvneRio
 			int size_knob = mainForm.Height / SizeAnimation;                                     
 
 			// Convert angle (degrees) to radians
-			double angle_degrees = angle * Math.PI / 180;
+			double angle_radians = angle * Math.PI / 180;
             double sin = 0, cos = 0;
 
 			// ctr of drawing area
 			Point center = new Point(mainForm.Width/2, mainForm.Height/2);          
 			
 			// Rotate leaves at an array
-            Point[] temp_leaf = new Point[6];
-            for (int i = 0; i < 6; i++)
+            Point[] temp_leaf = new Point[LeafPointCount];
+            for (int i = 0; i < LeafPointCount; i++)
             {
-                cos = Math.Cos(angle_degrees);
-                sin = Math.Sin(angle_degrees);
+                cos = Math.Cos(angle_radians);
+                sin = Math.Sin(angle_radians);
                 temp_leaf[i].X = (int)(Leaf[i].X * cos - Leaf[i].Y * sin);
                 temp_leaf[i].Y = (int)(Leaf[i].X * sin + Leaf[i].Y * cos);
     
