@@ -20,7 +20,7 @@ namespace EvneRio
         Thread thread;
 
         bool rpmExited;
-        bool connectionChange;
+        bool receivingMessages;
         int index = 0;
 
         private System.ComponentModel.IContainer components;
@@ -28,7 +28,7 @@ namespace EvneRio
 		// Menu components
 		private MainMenu mainMenu;
 		private MenuItem menuItem_MostUsed;
-        private MenuItem menuItem_About;
+        private MenuItem menuItem_Menu;
 		private MenuItem menuItem_Connect;
 		private MenuItem menuItem_Disconnect;
 		private Label label_State;
@@ -66,9 +66,9 @@ namespace EvneRio
 		private void MainForm_Activated(object sender, EventArgs e)
 		{
             // Start Comm with Desktop Connect if not already
-            if (!connectionChange)
+            if (!receivingMessages)
 			{
-				connectionChange = true;
+				receivingMessages = true;
 				this.StartMessageReceive();
 			}
 
@@ -94,7 +94,7 @@ namespace EvneRio
 		/// <param name="e"></param>
 		private void MainForm_LostFocus(object sender, EventArgs e)
 		{
-			this.connectionChange = false;
+			this.receivingMessages = false;
 		}
 
         /// <summary>
@@ -126,9 +126,9 @@ namespace EvneRio
 
             if (dlgResult == DialogResult.OK)
             {
-                if (!connectionChange)
+                if (!receivingMessages)
                 {
-                    connectionChange = true;
+                    receivingMessages = true;
                     this.StartMessageReceive();
                 }
                 myEngine.StartRPM();
@@ -216,7 +216,7 @@ namespace EvneRio
 
 			// Translate Menu items
 			menuItem_Disconnect.Text = stringResource.GetString("String_Disconnect");
-			menuItem_About.Text = stringResource.GetString("String_Menu");
+			menuItem_Menu.Text = stringResource.GetString("String_Menu");
 			menuItem_Connect.Text = stringResource.GetString("String_Connect");
 			menuItem_Hide.Text = stringResource.GetString("String_Hide");
 		}
@@ -295,7 +295,7 @@ namespace EvneRio
 		/// </summary>
 		private void DisconnectSequence()
 		{
-			this.connectionChange = false;      // Exit client-worker-thread
+			this.receivingMessages = false;      // Exit client-worker-thread
 			myEngine.SetMessage("Kill");        // Turn off client
 		
 			Thread.Sleep(500);				    // Wait for the client to go down before doing anything else
@@ -333,7 +333,7 @@ namespace EvneRio
         /// </summary>
         private void MessageReceived()
 		{
-            while (connectionChange && thread == Thread.CurrentThread)
+            while (receivingMessages && thread == Thread.CurrentThread)
             {
                 status_pc_message = myEngine.GetMessage();
                 this.label_State.Invoke(new EventHandler(this.Updater));
@@ -347,7 +347,7 @@ namespace EvneRio
         private void Updater(object sender, System.EventArgs e)
 		{
             // Check if there is a message
-            if (status_pc_message.Length != 0 && connectionChange)	   
+            if (status_pc_message.Length != 0 && receivingMessages)	   
 			{
 				if (status_pc_message != currentState) drawingHelpers.ClearScreen();
 
@@ -426,7 +426,7 @@ namespace EvneRio
 		{
 			this.mainMenu = new System.Windows.Forms.MainMenu();
 			this.menuItem_MostUsed = new System.Windows.Forms.MenuItem();
-			this.menuItem_About = new System.Windows.Forms.MenuItem();
+			this.menuItem_Menu = new System.Windows.Forms.MenuItem();
 			this.menuItem_Connect = new System.Windows.Forms.MenuItem();
 			this.menuItem_Disconnect = new System.Windows.Forms.MenuItem();
 			this.menuItem_Hide = new System.Windows.Forms.MenuItem();
@@ -436,16 +436,16 @@ namespace EvneRio
 			this.SuspendLayout();
 
 			this.mainMenu.MenuItems.Add(this.menuItem_MostUsed);
-			this.mainMenu.MenuItems.Add(this.menuItem_About);
+			this.mainMenu.MenuItems.Add(this.menuItem_Menu);
 
 			this.menuItem_MostUsed.Text = "";
 			this.menuItem_MostUsed.Click += new System.EventHandler(this.menuItem_MostUsed_Click);
 
-			this.menuItem_About.MenuItems.Add(this.menuItem_Connect);
-			this.menuItem_About.MenuItems.Add(this.menuItem_Disconnect);
-			this.menuItem_About.MenuItems.Add(this.menuItem_Hide);
+			this.menuItem_Menu.MenuItems.Add(this.menuItem_Connect);
+			this.menuItem_Menu.MenuItems.Add(this.menuItem_Disconnect);
+			this.menuItem_Menu.MenuItems.Add(this.menuItem_Hide);
 
-			this.menuItem_About.Text = "";
+			this.menuItem_Menu.Text = "";
 
 			this.menuItem_Connect.Enabled = false;
 			this.menuItem_Connect.Text = "";
