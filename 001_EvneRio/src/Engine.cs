@@ -16,8 +16,8 @@ namespace EvneRio
         private const int MEM_BUFFER_SIZE = 512;                                                    // PocketPC Shared Memory buffer size for status update messages
         private const string TAG_PROCESS_NAME = "\\RPMServices.exe";                                // Path + name of client service to start
         private const string TAG_CONNECT_REG_PATH = @"SOFTWARE\Renvanor\EvneRio\";				// For saving parameter states (on/off)
-		private const string TAG_NETBIOS_REG_PATH = "Comm\\DTPT\\";                 				// Path to NetBIOS timeout Registry key
-        private const string TAG_DTPTSRV_REG_NAME = "DTPTSRV_ADDR";                                 // NetBIOS timeout Registry key
+		private const string TAG_DTPT_REG_PATH = "Comm\\DTPT\\";                 				// Path to DTPT Registry key
+        private const string TAG_DTPTSRV_REG_NAME = "DTPTSRV_ADDR";                                 // DTPT server address Registry key
         private const string TAG_STARTUP_FOLDER = "\\Windows\\StartUp\\EvneRio.lnk";          // Start Up Folder + shortcut
         private const string TAG_STARTUP_CMD = "\\Program Files\\Connect\\RPMServices.exe";         // Client service process start parameters
         private const string TAG_REG_TIMEOUTS_NAME = @"HKEY_LOCAL_MACHINE\System\CurrentControlSet\Control\Power\Timeouts";					// Full Registry path for power timeouts
@@ -35,9 +35,9 @@ namespace EvneRio
 		private string applicationPath;
 
 		/// <summary>
-		/// Constructor for IEngohne wrapping (tests).
+		/// Constructor for IEngineHook wrapping (tests).
 		/// </summary>
-		/// <param name="engineHook">IEngoneHook implementation to wrap.</param>
+		/// <param name="engineHook">IEngineHook implementation to wrap.</param>
 		public Engine(IEngineHook engineHook)
 		{
 			this.engineHook = engineHook;
@@ -210,7 +210,7 @@ namespace EvneRio
 			string value = "";
 			try
 			{
-				using (RegistryKey key = Registry.LocalMachine.OpenSubKey(TAG_NETBIOS_REG_PATH))
+				using (RegistryKey key = Registry.LocalMachine.OpenSubKey(TAG_DTPT_REG_PATH))
 				{
 					value = key.GetValue(TAG_DTPTSRV_REG_NAME).ToString();
 				}
