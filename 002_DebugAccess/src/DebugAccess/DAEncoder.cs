@@ -68,16 +68,15 @@ namespace DebugAccess
         
         public void SendNack(uint errorCode)
         {
-            uint tmpErrorCode = errorCode;
             byte[] payload;
             
             using(MemoryStream stream = new MemoryStream())
             {
                 if (BitConverter.IsLittleEndian)
                 {
-                    tmpErrorCode = Endian.SwapUint(errorCode);
+                    errorCode = Endian.SwapUint(errorCode);
                 }
-                stream.Write(System.BitConverter.GetBytes(tmpErrorCode), 0, 4);
+                stream.Write(System.BitConverter.GetBytes(errorCode), 0, 4);
                 payload = stream.ToArray();
             }
             byte[] datahead = GetDataHeader(
